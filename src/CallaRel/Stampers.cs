@@ -19,11 +19,6 @@ namespace CallaRel
 
         public string stampStr(sttyp stringType)
         {
-            // These locals hide the public fields of the same names, so setting those fields does
-            // not change the output here.
-            string DateFmtWithBlank   = "HH:mm:ss.fff MM/dd/yy";
-            string TimeFmtSecondsOnly = "ss.fff";
-
             var retStr = string.Empty;
 
             switch (stringType)

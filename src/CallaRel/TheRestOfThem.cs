@@ -32,6 +32,7 @@ namespace CallaRel
             for (var z = 2; z < depth + 2; z++)
             {
                 string TraceFile = stackTrace.GetFrame(z).GetFileName();
+                var TraceFileShown = string.Empty;
 
                 if (TraceFile != null)
                 {
@@ -44,12 +45,16 @@ namespace CallaRel
                     {
                         var TraceFile1 = TraceFileBits[TraceFileBitsCount - 2];
                         var TraceFile2 = TraceFileBits[TraceFileBitsCount - 1];
+                        TraceFileShown = TraceFile1 + "\\" + TraceFile2;
                     }
                     else
                     {
                         var TraceFile1 = TraceFileBits[TraceFileBitsCount - 1];
+                        TraceFileShown = TraceFile1;
                     }
                 }
+
+                Debug.WriteLine(string.Format("{0}{1}({2}): {3}", txtIndent, TraceFileShown, stackTrace.GetFrame(z).GetFileLineNumber(), stackTrace.GetFrame(z).GetMethod().Name));
 
                 // A frame with no line number ends the walk, since the frames after it are assumed
                 // to lack debug info too.
@@ -128,6 +133,24 @@ namespace CallaRel
         {
             // Values come in the order reflection returns them; a null obj throws.
             return string.Join(" ", obj.GetType().GetProperties().Select(prop => prop.GetValue(obj)));
+        }
+
+        public static char ToUpper(this char c)
+        {
+            return char.ToUpper(c);
+        }
+
+        public static bool IsHex(this char c)
+        {
+            return Uri.IsHexDigit(c);
+        }
+
+        /// <summary>
+        /// The value of a hex digit, e.g. 'C' gives 12; -1 for a char that is not one.
+        /// </summary>
+        public static int ToValue(this char c)
+        {
+            return "0123456789ABCDEF".IndexOf(char.ToUpper(c));
         }
     }
 }

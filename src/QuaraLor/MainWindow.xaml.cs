@@ -228,10 +228,10 @@ namespace QuaraLor
 			}
 
 
-			// Major version 0 cannot be configured and ends the program.
+			// An unset version byte (0x00) cannot be configured and ends the program.
 			if (globalBoxHookedOK & okEepr)
 			{
-				if (SmsBoxMajorVersion > 0)
+				if (IsVersionSet)
 				{
 					connectedToSmsBox = true;
 					setBoxStatus(connst.CS_MODEM_DEVICE_CONNECTED);
@@ -501,6 +501,10 @@ namespace QuaraLor
 
 			PromiscuousModeEnabled.IsChecked = (eeprBuf[eepr.ALLTAGS.IntValue()] == 1) ? true : false;
 
+			ReportFormatSelect.IsChecked = (eeprBuf[eepr.ALLRAWLOGS.IntValue()] == 1) ? true : false;
+
+			TwoGFallback.IsChecked = (eeprBuf[eepr.MDM_2G_FBK.IntValue()] == 1) ? true : false;
+
 			Longpress.Text = eeprBuf[eepr.PBLPRTHR.IntValue()].ToString();
 			BTConn.Text = eeprBuf[eepr.BT_WAIT_CON.IntValue()].ToString();
 			BTDiscon.Text = eeprBuf[eepr.BT_WAIT_DIS.IntValue()].ToString();
@@ -540,9 +544,9 @@ namespace QuaraLor
 			eepromDataToDisplay();
 			redisplayEepromContents();
 
-			result = sendToSmsBox("V", true);
 			for (int t = 0; t < 3; t++)
 			{
+				result = sendToSmsBox("V", true);
 				okVeepr = decodeEEPROMImage(result, ref veeprBuf, ref veeprSize);
 
 				if (okVeepr == true)
@@ -815,6 +819,7 @@ namespace QuaraLor
 			AllGR1GC2Fxns.IsEnabled = true;
 			AllGR1GC3Fxns.IsEnabled = true;
 			AllGR2GC2Fxns.IsEnabled = true;
+			AllGR2GC3Fxns.IsEnabled = true;
 		}
 
 		public void disableConfigInputs()
@@ -1819,8 +1824,8 @@ namespace QuaraLor
 			}
 			else
 			{
-				// With no file loaded the lists stay empty, so the counts set below are all zero.
 				MessageBox.Show("No file data to process.", "File Process Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+				return;
 			}
 
 			totalParsedTagIDs = 0;

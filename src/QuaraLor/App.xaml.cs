@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace QuaraLor
+{
+	public partial class App : Application
+	{
+	}
+}
