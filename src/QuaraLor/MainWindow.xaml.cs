@@ -210,6 +210,7 @@ namespace QuaraLor
 
 			fetchEEPROMData();
 			cloneEEPROMData();
+			resetAllChangeIndicators();
 			connectedToSmsBox = true;
 			setBoxStatus(connst.CS_MODEM_DEVICE_CONNECTED);
 		}
@@ -225,6 +226,8 @@ namespace QuaraLor
 			{
 				okEepr = fetchEEPROMData();
 				cloneEEPROMData();
+				// Loading the display can raise checkbox handlers that set change flags.
+				resetAllChangeIndicators();
 			}
 
 
@@ -727,6 +730,8 @@ namespace QuaraLor
 			bluetoothInactivityIntervalChanged = false;
 
 			tagMatchEnableChanged = false;
+			dupMatchEnableChanged = false;
+			promiscuousModeEnableChanged = false;
 			tagMatchControlChanged = false;
 			tagMatchFileChanged = false;
 			for (int i = 0; i < 16; i++)
@@ -1010,12 +1015,14 @@ namespace QuaraLor
 
 		/// <summary>
 		/// The button Tag is the type number 0 to 15. The match byte indexes TagMatchPrefInd, which
-		/// has only three entries: 0 is "-", 1 is "+", 2 is "*".
+		/// has only three entries: 0 is "-", 1 is "+", 2 is "*". Any other byte, such as an erased
+		/// 255, is shown as "X".
 		/// </summary>
 		public void updateButtonLabel(Button btn)
 		{
 			uint v = Convert.ToUInt32((btn as Button).Tag.ToString());
-			string pref = TagMatchPrefInd[eeprBuf[eepr.MATCH_T0.IntValue() + v]];
+			byte match = eeprBuf[eepr.MATCH_T0.IntValue() + v];
+			string pref = match < TagMatchPrefInd.Length ? TagMatchPrefInd[match] : "X";
 			btn.Content = string.Format("Type {0:X1} ({1})", v, pref);
 		}
 
@@ -1338,13 +1345,13 @@ namespace QuaraLor
 
 		private void btnMatchTypeSelect(object sender, RoutedEventArgs e)
 		{
-			// Tag 12 maps to "C". The current match byte also indexes HexDigitStrs, so it must be
-			// 0 to 15.
+			// Tag 12 maps to "C". The current match byte goes to the dialog in hex, so an erased
+			// 255 goes as "FF".
 			uint typeNumber = Convert.ToUInt32((sender as Button).Tag.ToString());
 			string typeString = HexDigitStrs[typeNumber];
 			string question = string.Format("Choose Type {0} Match Control", typeString);
 			uint currentMatch = eeprBuf[eepr.MATCH_T0.IntValue() + typeNumber];
-			string currentMatchString = HexDigitStrs[currentMatch];
+			string currentMatchString = string.Format("{0:X}", currentMatch);
 			TagMatchDialog tagMatchDialog = new TagMatchDialog(this, question, currentMatchString);
 			if (tagMatchDialog.ShowDialog() == true)
 			{
@@ -1835,6 +1842,11 @@ namespace QuaraLor
 				// gives the set {3, 7} and a count of 2.
 				tagIdSets[i] = new SortedSet<int>(tagIdLists[i]);
 				totalParsedTagIDs += tagIdSets[i].Count;
+			}
+			if (totalParsedTagIDs > Vx.idSlots.Length)
+			{
+				MessageBox.Show(string.Format("{0} tag IDs found, the device holds at most {1}.", totalParsedTagIDs, Vx.idSlots.Length), "File Process Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+				return;
 			}
 
 			// Slots are packed back to back in type order 0 to F. For example, 2 IDs of type 0 and

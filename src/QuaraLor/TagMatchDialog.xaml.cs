@@ -16,8 +16,9 @@ namespace QuaraLor
 			InitializeComponent();
 			Owner = owner;
 			tagMatchDialogLblQuestion.Content = question;
-			Answer = currentMatch;
 			int current = Convert.ToInt32(currentMatch, 16);
+			// In decimal, as MainWindow reads it back, so OK with no choice keeps the current byte.
+			Answer = current.ToString();
 			for (int i = 0; i < MainWindow.TagMatchPrefInd.Length; i++)
 			{
 				tagMatchDialogChoices.Children.Add(new RadioButton() { Content = MainWindow.TagMatchPrefInd[i], Tag = i.ToString(), IsChecked = i == current, Margin = new Thickness(2) });
