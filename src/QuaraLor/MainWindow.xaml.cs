@@ -199,8 +199,8 @@ namespace QuaraLor
 		}
 
 		/// <summary>
-		/// Rereads memory over the open link without re-entering command mode. The fetch result is
-		/// not checked.
+		/// Rereads memory over the open link without re-entering command mode. A failed reread
+		/// leaves the window disconnected in the unrecoverable error state.
 		/// </summary>
 		private void MyRestart()
 		{
@@ -208,11 +208,10 @@ namespace QuaraLor
 			disableBoxUpdate();
 			setBoxStatus(connst.CS_RECONNECTING);
 
-			fetchEEPROMData();
+			connectedToSmsBox = fetchEEPROMData();
 			cloneEEPROMData();
 			resetAllChangeIndicators();
-			connectedToSmsBox = true;
-			setBoxStatus(connst.CS_MODEM_DEVICE_CONNECTED);
+			setBoxStatus(connectedToSmsBox ? connst.CS_MODEM_DEVICE_CONNECTED : connst.CS_UNRECOVERABLE_ERROR);
 		}
 
 		private void initBoxConnection()
